@@ -73,7 +73,10 @@ namespace odp.net.config
       ConfigurationSection mySection = cfg.Sections["oracle.dataaccess.client"] as ConfigurationSection;
       // The file is left untouched if the section is already registered.
       if (mySection != null)
+      {
+        Console.WriteLine("\nConfiguration Section \"oracle.dataaccess.client\" exists!");
         return;
+      }
 
       XmlDocument xDoc = new XmlDocument();
       // Keeps whitespace nodes, so the file's formatting survives the save and the check below can
