@@ -39,8 +39,9 @@ out1=$(MONO_CFG_DIR=$dir mono $exe 2.112.1.0)
 entries1=$(grep -c 'invariant="Oracle.DataAccess.Client"' "$cfg")
 sections1=$(grep -c '<section name="oracle.dataaccess.client"' "$cfg")
 # the line after <configSections>, and the one after that
-first=$(grep -A2 '<configSections>' "$cfg" | sed -n 2p)
-second=$(grep -A2 '<configSections>' "$cfg" | sed -n 3p)
+mapfile -t lines < <(grep -A2 '<configSections>' "$cfg")
+first=${lines[1]}
+second=${lines[2]}
 out2=$(MONO_CFG_DIR=$dir mono $exe)
 entries2=$(grep -o 'invariant="Oracle.DataAccess.Client"[^>]*' "$cfg")
 
