@@ -14,7 +14,7 @@ namespace odp.net.config
       try
       {
         if (args.Length > 0)
-          odpVersion = args[0].ToString();
+          odpVersion = args[0];
         // If the first step throws, the second never runs, and only the error message is printed.
         Setup1();
         Setup2();
@@ -28,7 +28,7 @@ namespace odp.net.config
     public static void Setup1()
     {
       Configuration cfg = ConfigurationManager.OpenMachineConfiguration();
-      ConfigurationSection mySection = cfg.Sections["system.data"] as ConfigurationSection;
+      ConfigurationSection mySection = cfg.Sections["system.data"];
 
       // Create an XML document from the XML in the configuration file.
       
@@ -70,7 +70,7 @@ namespace odp.net.config
     public static void Setup2()
     {
       Configuration cfg = ConfigurationManager.OpenMachineConfiguration();
-      ConfigurationSection mySection = cfg.Sections["oracle.dataaccess.client"] as ConfigurationSection;
+      ConfigurationSection mySection = cfg.Sections["oracle.dataaccess.client"];
       // The file is left untouched if the section is already registered.
       if (mySection != null)
       {
@@ -101,7 +101,7 @@ namespace odp.net.config
       // Reopens the file from disk to confirm that the configuration system now recognises the
       // section.
       cfg = ConfigurationManager.OpenMachineConfiguration();
-      mySection = cfg.Sections["oracle.dataaccess.client"] as ConfigurationSection;
+      mySection = cfg.Sections["oracle.dataaccess.client"];
       if (mySection != null)
       {
         Console.WriteLine("\nConfiguration Section \"oracle.dataaccess.client\" added!");
