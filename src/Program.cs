@@ -31,8 +31,6 @@ namespace odp.net.config
       ConfigurationSection mySection = cfg.Sections["system.data"];
 
       // Create an XML document from the XML in the configuration file.
-      
-      string rawXml1 = mySection.SectionInformation.GetRawXml();
       XmlDocument xDoc = new XmlDocument();
       xDoc.LoadXml(mySection.SectionInformation.GetRawXml());
 
@@ -52,11 +50,11 @@ namespace odp.net.config
       element1.SetAttribute("invariant", "Oracle.DataAccess.Client");
       element1.SetAttribute("description", "Oracle Data Provider for .NET");
       element1.SetAttribute("type", assemblyInfo);
-      XmlNode xEle = node1.AppendChild(element1);
+      node1.AppendChild(element1);
 
       Console.WriteLine("Added Oracle.DataAccess.Dll Provider Factory entry in MACHINE.CONFIG...");
       Console.WriteLine();
-      Console.WriteLine(xEle.OuterXml);
+      Console.WriteLine(element1.OuterXml);
       Console.WriteLine();
 
       // Send the modified XML string back to the ConfigurationSection.
