@@ -34,27 +34,27 @@ namespace odp.net.config
       XmlDocument xDoc = new XmlDocument();
       xDoc.LoadXml(mySection.SectionInformation.GetRawXml());
 
-      XmlNode node1 = xDoc.ChildNodes[0].ChildNodes[0];
+      XmlNode factoriesNode = xDoc.ChildNodes[0].ChildNodes[0];
       string xquery = String.Format("add[@invariant=\"{0}\"]", "Oracle.DataAccess.Client");
       // Removing any existing entry first means a rerun replaces the factory entry instead of
       // adding a duplicate.
-      XmlElement element1 = node1.SelectSingleNode(xquery) as XmlElement;
-      if (element1 != null)
-        node1.RemoveChild(element1);
+      XmlElement providerElement = factoriesNode.SelectSingleNode(xquery) as XmlElement;
+      if (providerElement != null)
+        factoriesNode.RemoveChild(providerElement);
 
       string assemblyInfo = "Oracle.DataAccess.Client.OracleClientFactory, Oracle.DataAccess, Version="
         + odpVersion + ", Culture=neutral, PublicKeyToken=89b483f429c47342";
 
-      element1 = xDoc.CreateElement("add");
-      element1.SetAttribute("name", "Oracle Data Provider for .NET");
-      element1.SetAttribute("invariant", "Oracle.DataAccess.Client");
-      element1.SetAttribute("description", "Oracle Data Provider for .NET");
-      element1.SetAttribute("type", assemblyInfo);
-      node1.AppendChild(element1);
+      providerElement = xDoc.CreateElement("add");
+      providerElement.SetAttribute("name", "Oracle Data Provider for .NET");
+      providerElement.SetAttribute("invariant", "Oracle.DataAccess.Client");
+      providerElement.SetAttribute("description", "Oracle Data Provider for .NET");
+      providerElement.SetAttribute("type", assemblyInfo);
+      factoriesNode.AppendChild(providerElement);
 
       Console.WriteLine("Added Oracle.DataAccess.Dll Provider Factory entry in MACHINE.CONFIG...");
       Console.WriteLine();
-      Console.WriteLine(element1.OuterXml);
+      Console.WriteLine(providerElement.OuterXml);
       Console.WriteLine();
 
       // Send the modified XML string back to the ConfigurationSection.
@@ -85,10 +85,10 @@ namespace odp.net.config
       string xpath = "/configuration/configSections";
       XmlNode node = xDoc.SelectSingleNode(xpath);
 
-      XmlElement SubNode1 = xDoc.CreateElement("section");
-      SubNode1.SetAttribute("name", "oracle.dataaccess.client");
-      SubNode1.SetAttribute("type", "System.Data.Common.DbProviderConfigurationHandler, System.Data, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
-      node.PrependChild(SubNode1);
+      XmlElement sectionElement = xDoc.CreateElement("section");
+      sectionElement.SetAttribute("name", "oracle.dataaccess.client");
+      sectionElement.SetAttribute("type", "System.Data.Common.DbProviderConfigurationHandler, System.Data, Version=2.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089");
+      node.PrependChild(sectionElement);
 
       // After the prepend, index 1 holds the old first child. If that is indentation whitespace, a
       // copy goes in front so the new section keeps the file's layout.
