@@ -32,7 +32,7 @@ check()
   passed=$((passed + 1))
 }
 
-# Jobs 1 and 2: a run with a version, then a rerun with none.
+# Provider entry and section declaration: a run with a version, then a rerun with none.
 dir=$(fresh reruns)
 cfg=$dir/mono/4.5/machine.config
 out1=$(MONO_CFG_DIR=$dir mono $exe 2.112.1.0)
@@ -59,7 +59,7 @@ check "section declaration" \
   '[ $(grep -c "<section name=\"oracle.dataaccess.client\"" "$cfg") = 1 ]' \
   '[[ $out2 == *"\"oracle.dataaccess.client\" exists!"* ]]'
 
-# Job 3: Setup1 fails when system.data is not declared, and Setup2 does not run.
+# Error path: Setup1 fails when system.data is not declared, and Setup2 does not run.
 dir=$(fresh error)
 cfg=$dir/mono/4.5/machine.config
 sed -i '/<section name="system.data"/d' "$cfg"
